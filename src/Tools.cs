@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Configuration;
 
 using Quatevia.ePMSI;
-using Quatevia.ePMSI.UI;
-using Quatevia.Outils.ParamRep;
 using Quatevia.Outils.ZipLib;
 using Quatevia.LotasBase.Common;
 

@@ -147,7 +147,8 @@ namespace Quatevia.LotasBase.Tests
             ImporterSrv importeur = new ImporterSrv();
 
             Assert.False(importeur.ChargerInfoPMSI(Finess, 2015, 3, Statut.Active));
-            Assert.Throws<LotasException>(() => importeur.RecupereFichierValiderEPmsi(Finess, 2015, 3, Statut.Active, "MCO", this.racine + "sauvegarde"));
+            LotasException erreur = Assert.Throws<LotasException>(() => importeur.RecupereFichierValiderEPmsi(Finess, 2015, 3, Statut.Active, "MCO", this.racine + "sauvegarde"));
+            Assert.Equal("Vos informations ePMSI sont incorrectes", erreur.Message);
         }
 
         [Fact]
@@ -159,6 +160,14 @@ namespace Quatevia.LotasBase.Tests
             this.Fichier("sauvegarde/ARCH.xml.txt", "");
 
             Assert.Equal(valide, new ImporterSrv().RecupereFichierValiderEPmsi(Finess, 2015, 3, Statut.Active, "MCO", this.racine + "sauvegarde"));
+        }
+
+        [Fact]
+        public void FichierValide_SansNomDArchive_VideSansRecherche()
+        {
+            this.Details("Actif_Cotise", "SIGNATURE_ARCHIVE=SIG");
+
+            Assert.Equal("", new ImporterSrv().RecupereFichierValiderEPmsi(Finess, 2015, 3, Statut.Active, "MCO", this.racine + "absent"));
         }
 
         [Fact]

@@ -246,12 +246,11 @@ namespace Quatevia.LotasBase.Service
                 // A failed connection ends the lookup with an exception instead of a path.
                 if (!this.ChargerInfoPMSI(finess, annee, periode, statut))
                 {
-                    throw new LotasException("Vos informations ePMSI sont correctes", string.Empty, null, new StackFrame().GetMethod().Name);
+                    throw new LotasException("Vos informations ePMSI sont incorrectes", string.Empty, null, new StackFrame().GetMethod().Name);
                 }
 
-                // This compares the signature with "Archive", the fallback used for the archive
-                // name, not the signature itself.
-                if (SignatureArchivePMSI == "Archive")
+                // "Archive" is the fallback of the archive name when the platform gave none.
+                if (NomArchivePMSI == "Archive")
                 {
                     LogManager.trace("Pas de signature ePMSI.");
                     LogManager.trace("Fin de la récupération du fichier de réqionalisation validé.");

@@ -156,8 +156,9 @@ namespace Quatevia.LotasBase.Service
                     basket.Transmitter.TestURL();
                     LogManager.trace("Connexion effecutée.");
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    LogManager.trace("Connexion impossible : " + e.Message);
                     return false;
                 }
 
